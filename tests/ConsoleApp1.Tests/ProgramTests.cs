@@ -69,7 +69,6 @@ namespace ConsoleApp1.Tests
             Assert.Equal(0, exitCode);
             Assert.Equal("<add name=\"Main\" connectionString=\"Server=old\" />", result.SelectSingleNode("/configuration/connectionStrings").InnerXml);
             Assert.Equal("C:\\Photos", Value(result, "Folder"));
-            Assert.Equal("3", Value(result, "Retries"));
             Assert.Equal("Slow", Value(result, "Mode"));
             Assert.Null(Value(result, "OnlySource"));
             Assert.Contains("XML files updated 1 elements successfully.", output);

@@ -38,11 +38,11 @@ namespace ConsoleApp1
             XmlNodeList sourcePropertyNodes = sourceDocument.GetElementsByTagName("PhotoTransporter.Properties.Settings")[0].ChildNodes;
             XmlNodeList targetPropertyNodes = targetDocument.GetElementsByTagName("PhotoTransporter.Properties.Settings")[0].ChildNodes;
             Dictionary<string, string> dict = new Dictionary<string, string>();
-            foreach (XmlNode sourceSetting in sourcePropertyNodes)
+            foreach (XmlNode sourceSetting in sourcePropertyNodes.OfType<XmlElement>())
             {
                 // A target setting matches only when both name and serializeAs agree; source
                 // settings with no match are never added to the target.
-                XmlNode matchingNode = targetPropertyNodes.Cast<XmlNode>().FirstOrDefault(node => node.Attributes["name"]?.Value == sourceSetting.Attributes["name"]?.Value && node.Attributes["serializeAs"]?.Value == sourceSetting.Attributes["serializeAs"]?.Value);
+                XmlNode matchingNode = targetPropertyNodes.OfType<XmlElement>().FirstOrDefault(node => node.Attributes["name"]?.Value == sourceSetting.Attributes["name"]?.Value && node.Attributes["serializeAs"]?.Value == sourceSetting.Attributes["serializeAs"]?.Value);
                 // Only values that differ are copied, so the summary lists real changes only.
                 if (matchingNode != null && matchingNode.SelectSingleNode("value").InnerXml != sourceSetting.SelectSingleNode("value").InnerXml)
                 {
@@ -54,7 +54,7 @@ namespace ConsoleApp1
             }
             if (endpointUrl != null)
             {
-                XmlNode endpointNode = targetDocument.GetElementsByTagName("PhotoTransporter.Properties.Settings")[0].ChildNodes.Cast<XmlNode>().FirstOrDefault(node => node.Attributes["name"]?.Value == "Endpoint");
+                XmlNode endpointNode = targetDocument.GetElementsByTagName("PhotoTransporter.Properties.Settings")[0].ChildNodes.OfType<XmlElement>().FirstOrDefault(node => node.Attributes["name"]?.Value == "Endpoint");
                 if (endpointNode != null)
                 {
                     // InnerText escapes the URL, whereas the copied values above keep their markup

@@ -58,9 +58,9 @@ namespace ConsoleApp1.Tests
         public void CopiesConnectionStringsAndChangedSettingsOnly()
         {
             string source = WriteConfig("old.config", "<add name=\"Main\" connectionString=\"Server=old\" />",
-                Setting("Folder", "C:\\Photos") + Setting("Retries", "3") + Setting("Mode", "Fast", "Xml") + Setting("OnlySource", "x"));
+                "<!-- kept -->" + Setting("Folder", "C:\\Photos") + Setting("Retries", "3") + Setting("Mode", "Fast", "Xml") + Setting("OnlySource", "x"));
             string target = WriteConfig("new.config", "<add name=\"Main\" connectionString=\"Server=new\" /><add name=\"Extra\" connectionString=\"e\" />",
-                Setting("Folder", "D:\\Default") + Setting("Retries", "3") + Setting("Mode", "Slow"));
+                "<!-- kept -->" + Setting("Folder", "D:\\Default") + Setting("Retries", "3") + Setting("Mode", "Slow"));
 
             (int exitCode, string output) = Run(source, target);
 
@@ -80,7 +80,7 @@ namespace ConsoleApp1.Tests
         {
             string url = "http://host/api?a=1&b=2";
             string source = WriteConfig("old.config", "", Setting("Endpoint", "http://old/api"));
-            string target = WriteConfig("new.config", "", Setting("Endpoint", "http://new/api"));
+            string target = WriteConfig("new.config", "", "<!-- kept -->" + Setting("Endpoint", "http://new/api"));
 
             (int exitCode, string output) = Run(source, target, url);
 

@@ -60,7 +60,7 @@ namespace ConsoleApp1.Tests
             string source = WriteConfig("old.config", "<add name=\"Main\" connectionString=\"Server=old\" />",
                 "<!-- kept -->" + Setting("Folder", "C:\\Photos") + Setting("Retries", "3") + Setting("Mode", "Fast", "Xml") + Setting("OnlySource", "x"));
             string target = WriteConfig("new.config", "<add name=\"Main\" connectionString=\"Server=new\" /><add name=\"Extra\" connectionString=\"e\" />",
-                "<!-- kept -->" + Setting("Folder", "D:\\Default") + Setting("Retries", "3") + Setting("Mode", "Slow"));
+                Setting("Folder", "D:\\Default") + Setting("Retries", "3") + Setting("Mode", "Slow"));
 
             (int exitCode, string output) = Run(source, target);
 

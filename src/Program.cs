@@ -37,7 +37,7 @@ namespace ConsoleApp1
 
             XmlNodeList sourcePropertyNodes = sourceDocument.GetElementsByTagName("PhotoTransporter.Properties.Settings")[0].ChildNodes;
             XmlNodeList targetPropertyNodes = targetDocument.GetElementsByTagName("PhotoTransporter.Properties.Settings")[0].ChildNodes;
-            Dictionary<string, string> dict = new Dictionary<string, string>();
+            Dictionary<string, string> updatedSettings = new Dictionary<string, string>();
             foreach (XmlNode sourceSetting in sourcePropertyNodes.OfType<XmlElement>())
             {
                 // A target setting matches only when both name and serializeAs agree; source
@@ -49,7 +49,7 @@ namespace ConsoleApp1
                     matchingNode.SelectSingleNode("value").InnerXml = sourceSetting.SelectSingleNode("value").InnerXml;
                     // Add would throw on a repeated name, but a repeat can only reach here if its
                     // serializeAs differs or the source repeats an entry.
-                    dict.Add(matchingNode.Attributes["name"].Value, sourceSetting.SelectSingleNode("value").InnerXml);
+                    updatedSettings.Add(matchingNode.Attributes["name"].Value, sourceSetting.SelectSingleNode("value").InnerXml);
                 }
             }
             if (endpointUrl != null)
@@ -63,7 +63,7 @@ namespace ConsoleApp1
                     string name = endpointNode.Attributes["name"].Value;
                     // The indexer, unlike Add, overwrites a value copied above, so the URL given
                     // on the command line wins over the old Endpoint.
-                    dict[name] = endpointUrl;
+                    updatedSettings[name] = endpointUrl;
                     Console.WriteLine("URL = " + endpointUrl);
                 }
             }
@@ -71,9 +71,9 @@ namespace ConsoleApp1
             // The target file is overwritten in place; nothing is written if any earlier step
             // throws.
             targetDocument.Save(targetPath);
-            Console.WriteLine($"XML files updated {dict.Count} elements successfully.");
+            Console.WriteLine($"XML files updated {updatedSettings.Count} elements successfully.");
             Console.WriteLine("Summary of updated elements");
-            foreach (KeyValuePair<string, string> item in dict)
+            foreach (KeyValuePair<string, string> item in updatedSettings)
             {
                 Console.ForegroundColor = ConsoleColor.DarkMagenta;
                 Console.WriteLine(item.Key + " -> " + item.Value);
